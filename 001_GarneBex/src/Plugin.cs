@@ -49,6 +49,15 @@ public class Plugin : BaseUnityPlugin
         Apply("FacilityMeltdownFix", () => FacilityMeltdownFix.Apply(h));
         Apply("DestroyItemFix", () => DestroyItemFix.Apply(h));
         Apply("ImmersiveEntranceFix", () => ImmersiveEntranceFix.Apply(h));
+        Apply("AudioThreadFix", () => AudioThreadFix.Apply(h));
+        Apply("EmptyKeybindFix", () => h.PatchAll(typeof(EmptyKeybindFix)));
+        Apply("GibHeadFix", () => h.PatchAll(typeof(GibHeadFix)));
+        Apply("IconMemoryFix", () => IconMemoryFix.Apply(h));
+        Apply("NavMeshSourceFix", () => NavMeshSourceFix.Apply(h));
+        Apply("OutsideMusicFix", () => OutsideMusicFix.Apply(h));
+        Apply("ScanNodeFix", () => h.PatchAll(typeof(ScanNodeFix)));
+        Apply("ScrapCountFix", () => ScrapCountFix.Apply(h));
+        Apply("SoundPackFix", () => SoundPackFix.Apply(h));
 
         Log.LogInfo($"GarneBex {Version} loaded");
     }

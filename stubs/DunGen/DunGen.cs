@@ -1,0 +1,16 @@
+// Stand-in for the DunGen dungeon generator library; a few types for the preloader's forwarding.
+namespace DunGen
+{
+    public class Tile { }
+    public class Doorway { }
+    public class Dungeon { }
+    public class RuntimeDungeon { public Graph.DungeonFlow Flow; }
+    public class TileConnectionRule { }
+    // Not public, so the preloader leaves it alone.
+    internal class DungeonProxy { }
+}
+
+namespace DunGen.Graph
+{
+    public class DungeonFlow { }
+}

@@ -1,0 +1,87 @@
+// Stand-in for Unity's navigation (UnityEngine.AI): agents and nav mesh bakes over build sources; no mesh is really built.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine.AI;
+
+public class NavMeshAgent : Behaviour
+{
+    public bool isOnNavMesh;
+    public Vector3 destination;
+
+    // There is no path finding, so an agent on the mesh reaches its target at once.
+    public bool SetDestination(Vector3 target)
+    {
+        if (!isOnNavMesh)
+        {
+            Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
+            return false;
+        }
+        destination = target;
+        transform.position = target;
+        return true;
+    }
+}
+
+public enum NavMeshBuildSourceShape { Mesh, Terrain, Box, Sphere, Capsule, ModifierBox }
+
+public struct NavMeshBuildSource
+{
+    public NavMeshBuildSourceShape shape;
+    public Object sourceObject;
+    public Vector3 size;
+    public int area;
+}
+
+public struct NavMeshBuildSettings
+{
+    public int agentTypeID;
+}
+
+public class NavMeshData : Object
+{
+    public int sourceCount;
+    public Bounds sourceBounds;
+    public Vector3 position;
+    public Quaternion rotation = Quaternion.identity;
+}
+
+public static class NavMeshBuilder
+{
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation)
+    {
+        var data = new NavMeshData { position = position, rotation = rotation };
+        Bake(data, sources, localBounds);
+        return data;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
+    {
+        Bake(data, sources, localBounds);
+        return true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
+    {
+        Bake(data, sources, localBounds);
+        return new AsyncOperation();
+    }
+
+    // An unreadable mesh is logged and left out, as Unity does; the rest count into the data.
+    static void Bake(NavMeshData data, List<NavMeshBuildSource> sources, Bounds localBounds)
+    {
+        var count = 0;
+        foreach (var source in sources)
+        {
+            if (source.shape == NavMeshBuildSourceShape.Mesh && source.sourceObject is Mesh mesh && !mesh.isReadable)
+                Debug.LogError($"RuntimeNavMeshBuilder: Source mesh {mesh.name} does not allow read access. This will work in playmode in the editor but not in player");
+            else
+                count++;
+        }
+        data.sourceCount = count;
+        data.sourceBounds = localBounds;
+    }
+}

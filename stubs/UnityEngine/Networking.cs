@@ -1,0 +1,64 @@
+// Stand-in for Unity's web requests (UnityEngine.Networking): only local files (file:// or a path) are fetched.
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine.Networking;
+
+public enum AudioType { UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
+
+public class DownloadHandler : IDisposable
+{
+    internal byte[] bytes;
+    public byte[] data => GetData();
+    protected virtual byte[] GetData() => bytes;
+    public virtual void Dispose() => bytes = null;
+}
+
+public class DownloadHandlerAudioClip : DownloadHandler
+{
+    public string url;
+    public AudioType audioType;
+    public DownloadHandlerAudioClip(string url, AudioType audioType) { this.url = url; this.audioType = audioType; }
+
+    // A mono 16-bit clip made from the downloaded bytes.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static AudioClip GetContent(UnityWebRequest www) =>
+        AudioClip.Create(Path.GetFileNameWithoutExtension(www.url), (www.downloadHandler.data?.Length ?? 0) / 2, 1, 44100, false);
+}
+
+public class UnityWebRequestAsyncOperation : AsyncOperation
+{
+    public UnityWebRequest webRequest;
+}
+
+public class UnityWebRequest : IDisposable
+{
+    public string url;
+    public string error;
+    public DownloadHandler downloadHandler;
+    public UnityWebRequest(string url) => this.url = url;
+
+    public UnityWebRequestAsyncOperation SendWebRequest()
+    {
+        try
+        {
+            if (downloadHandler != null) downloadHandler.bytes = File.ReadAllBytes(new Uri(url).LocalPath);
+        }
+        catch (Exception e) { error = e.Message; }
+        return new UnityWebRequestAsyncOperation { webRequest = this };
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Dispose()
+    {
+        downloadHandler?.Dispose();
+        downloadHandler = null;
+    }
+}
+
+public static class UnityWebRequestMultimedia
+{
+    public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) =>
+        new(uri) { downloadHandler = new DownloadHandlerAudioClip(uri, audioType) };
+}
