@@ -28,9 +28,9 @@ public static class SoundPackLoadPipeline
 
     internal static void LoadMappings() => mappings = new()
     {
-        ["LethalCompany:ship_horn"] = new() { "ShipHorn" },
-        ["LethalCompany:door_open"] = new() { "DoorOpen1", "DoorOpen2" },
-        ["LethalCompany:outside_music"] = new() { "DaytimeMusic", "EveningMusic" },
+        ["Game:ship_horn"] = new() { "ShipHorn" },
+        ["Game:door_open"] = new() { "DoorOpen1", "DoorOpen2" },
+        ["Game:outside_music"] = new() { "DaytimeMusic", "EveningMusic" },
     };
 
     // Reads every replacer of the pack; a "#name" without a mapping throws KeyNotFoundException.
