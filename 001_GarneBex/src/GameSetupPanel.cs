@@ -358,6 +358,6 @@ static class GameSetupPanel
         button.colors = colors;
         // The selected button is filled with orange, so its label switches to the dark fill color
         // to stay readable.
-        button.GetComponentInChildren<TMPro.TextMeshProUGUI>().color = selected ? Fill : Orange;
+        button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).color = selected ? Fill : Orange;
     }
 }
