@@ -32,7 +32,7 @@ namespace Chameleon.Info
 
     public static class Queries
     {
-        static readonly HashSet<string> SnowLevels = new() { "RendLevel", "DineLevel", "TitanLevel" };
+        static readonly HashSet<string> SnowLevels = new() { "FrozenLevel", "SnowyLevel", "GlacierLevel" };
 
         // A vanilla snowy moon, or one whose caves can be ice caves.
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -60,13 +60,13 @@ namespace Chameleon.Overrides.Interior
         // Cave ids: -1 vanilla, 0 ice, 1 amethyst, 2 desert, 3 mesa, 4 gravel, 5 salt, 6 slate.
         public static Dictionary<string, IntWithRarity[]> cavernWeightLists = new()
         {
-            ["ExperimentationLevel"] = Weights(-1, 100),
-            ["AssuranceLevel"] = Weights(3, 70, 2, 30),
-            ["OffenseLevel"] = Weights(2, 100),
-            ["RendLevel"] = Weights(0, 100),
-            ["DineLevel"] = Weights(0, 60, 5, 40),
-            ["TitanLevel"] = Weights(0, 50, 6, 50),
-            ["EmbrionLevel"] = Weights(1, 100),
+            ["PlainLevel"] = Weights(-1, 100),
+            ["CanyonLevel"] = Weights(3, 70, 2, 30),
+            ["DuneLevel"] = Weights(2, 100),
+            ["FrozenLevel"] = Weights(0, 100),
+            ["SnowyLevel"] = Weights(0, 60, 5, 40),
+            ["GlacierLevel"] = Weights(0, 50, 6, 50),
+            ["CrystalLevel"] = Weights(1, 100),
         };
         // The caves' type after the last retexture; null while they are vanilla.
         public static int? retexturedWith;

@@ -21,7 +21,7 @@ public static class MeltdownHandler
     // The enemies it knows, by name, with their rarity during a meltdown.
     public static Dictionary<string, MeltdownEnemy> MeltdownEnemies = new()
     {
-        ["Flowerman"] = new(50),
+        ["Stalker"] = new(50),
         ["Crawler"] = new(80),
         ["Centipede"] = new(30),
         ["Blob"] = new(20),

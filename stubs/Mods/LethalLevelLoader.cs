@@ -20,7 +20,7 @@ public class ExtendedLevel(SelectableLevel selectableLevel)
     public SelectableLevel SelectableLevel = selectableLevel;
     // The interiors this moon can generate, with their rarities.
     public List<ExtendedDungeonFlowWithRarity> DungeonFlows = new();
-    // "41 Experimentation" gives "Experimentation".
+    // "41 Plain" gives "Plain".
     public string NumberlessPlanetName => SelectableLevel.PlanetName.TrimStart("0123456789".ToCharArray()).Trim();
 }
 

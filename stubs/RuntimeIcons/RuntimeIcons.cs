@@ -14,8 +14,6 @@ namespace RuntimeIcons
         // Icons from the PNG files in the config folder's RuntimeIcons folder, by file name.
         public static Dictionary<string, Sprite> OverrideIcons = new();
 
-        void Awake() => LoadOverrides();
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LoadOverrides()
         {

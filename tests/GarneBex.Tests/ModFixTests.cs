@@ -80,7 +80,7 @@ public class ModFixTests(Loaded loaded) : IDisposable
     [Fact]
     public void OnlyModdedInteriorsPassAsVanilla()
     {
-        var round = Round("DineLevel");
+        var round = Round("SnowyLevel");
         Common.interior = "Level1Flow";
         RetextureCaverns.Apply();
         Assert.Null(RetextureCaverns.retexturedWith);
@@ -106,12 +106,12 @@ public class ModFixTests(Loaded loaded) : IDisposable
             Assert.True(DoorLightColorer.doorLightColor == light.color);
             return F(light.color.r, light.color.g, light.color.b);
         }
-        Assert.Equal("0.4845 0.4987 0.51", Door("TitanLevel"));
+        Assert.Equal("0.4845 0.4987 0.51", Door("GlacierLevel"));
         Assert.Equal("0.4906 0.4166 0.3355", Door("Mesa"));
-        Assert.Equal("0.42 0.42 0.42", Door("TitanLevel", Foggy));
+        Assert.Equal("0.42 0.42 0.42", Door("GlacierLevel", Foggy));
         foreach (var weather in new[] { Flooded, Stormy, Eclipsed })
-            Assert.Equal("0.4906 0.4166 0.3355", Door("TitanLevel", weather));
-        Assert.Equal("1 0 0", Door("TitanLevel", info: new() { doorLightColor = new(1, 0, 0) }));
+            Assert.Equal("0.4906 0.4166 0.3355", Door("GlacierLevel", weather));
+        Assert.Equal("1 0 0", Door("GlacierLevel", info: new() { doorLightColor = new(1, 0, 0) }));
         Assert.True(Queries.IsSnowLevel());
         Round("Mesa");
         Assert.False(Queries.IsSnowLevel());
@@ -121,7 +121,7 @@ public class ModFixTests(Loaded loaded) : IDisposable
 
     [Fact]
     public void MeltdownLeavesOutUnknownEnemy() =>
-        Assert.Equal(["Flowerman 50", "Crawler 80"], MeltdownHandler.HandleEnemies([Enemy("Flowerman"), Enemy("Glitch"), Enemy("Crawler")]).Select(e => $"{e.enemyType.enemyName} {e.rarity}"));
+        Assert.Equal(["Stalker 50", "Crawler 80"], MeltdownHandler.HandleEnemies([Enemy("Stalker"), Enemy("Glitch"), Enemy("Crawler")]).Select(e => $"{e.enemyType.enemyName} {e.rarity}"));
 
     [Fact]
     public void OtherMeltdownErrorsPass() => Assert.Throws<ArgumentNullException>(() => MeltdownHandler.HandleEnemies([Enemy(null)]));

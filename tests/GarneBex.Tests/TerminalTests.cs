@@ -140,10 +140,10 @@ public class TerminalTests(Loaded loaded) : IDisposable
     [Fact]
     public void StorePriceComesFromTheConfirmNode()
     {
-        Round().unlockablesList = new() { unlockables = { new() { unlockableName = "Cozy lights" } } };
+        Round().unlockablesList = new() { unlockables = { new() { unlockableName = "Desk lamp" } } };
         var mark = Loaded.Mark();
         Assert.Equal(200, Buy(Node(ship: 0), Node(200)).Price);
-        Assert.Contains("[Info   : GarneBex] Fixed store price for 'Cozy lights': $200", Loaded.Since(mark));
+        Assert.Contains("[Info   : GarneBex] Fixed store price for 'Desk lamp': $200", Loaded.Since(mark));
     }
 
     [Fact]
