@@ -11,7 +11,6 @@ public class PlayerControllerB : NetworkBehaviour
     public bool isPlayerDead;
     public DeadBodyInfo deadBody;
     public GrabbableObject[] ItemSlots = new GrabbableObject[4];
-    public int currentItemSlot;
 
     // Two mod stand-ins patch this with transpilers.
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -36,7 +36,6 @@ public class TerminalNode : ScriptableObject
 public class TerminalKeyword : ScriptableObject
 {
     public string word;
-    public bool isVerb;
     public TerminalNode specialKeywordResult;
     public CompatibleNoun[] compatibleNouns;
 }

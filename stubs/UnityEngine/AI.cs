@@ -30,12 +30,10 @@ public struct NavMeshBuildSource
     public NavMeshBuildSourceShape shape;
     public Object sourceObject;
     public Vector3 size;
-    public int area;
 }
 
 public struct NavMeshBuildSettings
 {
-    public int agentTypeID;
 }
 
 public class NavMeshData : Object

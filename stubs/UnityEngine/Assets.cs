@@ -102,7 +102,6 @@ public class AudioSource : Behaviour
     public AudioClip clip;
     public bool isPlaying { get; private set; }
     public void Play() => isPlaying = clip != null;
-    public void Stop() => isPlaying = false;
 }
 
 public class Collider : Component

@@ -192,7 +192,6 @@ public class Component : Object
 public class Behaviour : Component
 {
     public bool enabled = true;
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 }
 
 public class MonoBehaviour : Behaviour { }
@@ -227,7 +226,6 @@ public class Transform : Component, IEnumerable
         var v = localRotation * Vector3.Scale(localScale, vector);
         return _parent ? _parent.TransformVector(v) : v;
     }
-    public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
     public Vector3 InverseTransformPoint(Vector3 position)
     {
         var p = (_parent ? _parent.InverseTransformPoint(position) : position) - localPosition;

@@ -12,7 +12,6 @@ namespace Unity.Netcode;
 public class NetworkBehaviour : MonoBehaviour
 {
     public bool IsServer { get; set; }
-    public bool IsHost { get; set; }
     public bool IsSpawned { get; set; }
 }
 
@@ -25,20 +24,12 @@ public class NetworkManager : MonoBehaviour
 {
     public static NetworkManager Singleton { get; private set; }
     public CustomMessagingManager CustomMessagingManager { get; private set; }
-    public NetworkConfig NetworkConfig = new();
 
     void Awake()
     {
         Singleton = this;
         CustomMessagingManager = new CustomMessagingManager();
     }
-
-    public void AddNetworkPrefab(GameObject prefab) => NetworkConfig.Prefabs.AddPrefabRegistration(new NetworkPrefab { Prefab = prefab });
-}
-
-public class NetworkConfig
-{
-    public NetworkPrefabs Prefabs = new();
 }
 
 public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
@@ -50,7 +41,6 @@ public class CustomMessagingManager
     readonly Dictionary<string, HandleNamedMessageDelegate> handlers = new();
 
     public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) => handlers[name] = callback;
-    public void UnregisterNamedMessageHandler(string name) => handlers.Remove(name);
 
     // Sent from the server (client id 0).
     public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream, NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's web requests (UnityEngine.Networking): only local files (file:// or a path) are fetched.
+// Stand-in for Unity's web requests (UnityEngine.Networking): requests hold their download handler; nothing is fetched.
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -27,27 +27,11 @@ public class DownloadHandlerAudioClip : DownloadHandler
         AudioClip.Create(Path.GetFileNameWithoutExtension(www.url), (www.downloadHandler.data?.Length ?? 0) / 2, 1, 44100, false);
 }
 
-public class UnityWebRequestAsyncOperation : AsyncOperation
-{
-    public UnityWebRequest webRequest;
-}
-
 public class UnityWebRequest : IDisposable
 {
     public string url;
-    public string error;
     public DownloadHandler downloadHandler;
     public UnityWebRequest(string url) => this.url = url;
-
-    public UnityWebRequestAsyncOperation SendWebRequest()
-    {
-        try
-        {
-            if (downloadHandler != null) downloadHandler.bytes = File.ReadAllBytes(new Uri(url).LocalPath);
-        }
-        catch (Exception e) { error = e.Message; }
-        return new UnityWebRequestAsyncOperation { webRequest = this };
-    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Dispose()
@@ -55,10 +39,4 @@ public class UnityWebRequest : IDisposable
         downloadHandler?.Dispose();
         downloadHandler = null;
     }
-}
-
-public static class UnityWebRequestMultimedia
-{
-    public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) =>
-        new(uri) { downloadHandler = new DownloadHandlerAudioClip(uri, audioType) };
 }

@@ -23,7 +23,6 @@ public struct ColorBlock
 public class Selectable : MonoBehaviour
 {
     public Graphic targetGraphic;
-    public bool interactable = true;
     public ColorBlock colors = new()
     {
         normalColor = Color.white,

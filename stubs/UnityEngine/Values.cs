@@ -81,13 +81,6 @@ public struct Quaternion
     }
 
     public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
-    public static Quaternion AngleAxis(float angle, Vector3 axis)
-    {
-        var h = angle * Mathf.Deg2Rad / 2f;
-        var n = axis.normalized * MathF.Sin(h);
-        return new(n.x, n.y, n.z, MathF.Cos(h));
-    }
-    public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
     public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
     {
@@ -122,10 +115,6 @@ public struct Rect
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new(xmin, ymin, xmax - xmin, ymax - ymin);
-    public float xMin => x;
-    public float yMin => y;
-    public float xMax => x + width;
-    public float yMax => y + height;
     public Vector2 center => new(x + width / 2f, y + height / 2f);
 }
 
