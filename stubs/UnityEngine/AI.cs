@@ -29,7 +29,6 @@ public struct NavMeshBuildSource
 {
     public NavMeshBuildSourceShape shape;
     public Object sourceObject;
-    public Vector3 size;
 }
 
 public struct NavMeshBuildSettings
@@ -39,9 +38,6 @@ public struct NavMeshBuildSettings
 public class NavMeshData : Object
 {
     public int sourceCount;
-    public Bounds sourceBounds;
-    public Vector3 position;
-    public Quaternion rotation = Quaternion.identity;
 }
 
 public static class NavMeshBuilder
@@ -49,27 +45,27 @@ public static class NavMeshBuilder
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation)
     {
-        var data = new NavMeshData { position = position, rotation = rotation };
-        Bake(data, sources, localBounds);
+        var data = new NavMeshData();
+        Bake(data, sources);
         return data;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
     {
-        Bake(data, sources, localBounds);
+        Bake(data, sources);
         return true;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
     {
-        Bake(data, sources, localBounds);
+        Bake(data, sources);
         return new AsyncOperation();
     }
 
     // An unreadable mesh is logged and left out, as Unity does; the rest count into the data.
-    static void Bake(NavMeshData data, List<NavMeshBuildSource> sources, Bounds localBounds)
+    static void Bake(NavMeshData data, List<NavMeshBuildSource> sources)
     {
         var count = 0;
         foreach (var source in sources)
@@ -80,6 +76,5 @@ public static class NavMeshBuilder
                 count++;
         }
         data.sourceCount = count;
-        data.sourceBounds = localBounds;
     }
 }

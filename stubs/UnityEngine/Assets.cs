@@ -35,17 +35,12 @@ public static class ImageConversion
 public class Sprite : Object
 {
     public Texture2D texture;
-    public Rect rect;
-    public Vector2 pivot;
-    public float pixelsPerUnit;
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-        new() { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture };
 }
 
 public class RenderTexture : Texture
 {
-    public int depth;
-    public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+    public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     // Frees the GPU copy; there is none here.
     public void Release() { }
 }
@@ -62,10 +57,7 @@ public class MeshFilter : Component
     public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 }
 
-public class Renderer : Component
-{
-    public bool enabled = true;
-}
+public class Renderer : Component { }
 
 public class MeshRenderer : Renderer { }
 
@@ -91,10 +83,9 @@ public class Animator : Behaviour
 
 public class AudioClip : Object
 {
-    public int samples, channels, frequency;
-    public float length => frequency == 0 ? 0f : (float)samples / frequency;
+    public int samples;
     public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-        new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        new() { name = name, samples = lengthSamples };
 }
 
 public class AudioSource : Behaviour
@@ -106,7 +97,7 @@ public class AudioSource : Behaviour
 
 public class Collider : Component
 {
-    public bool enabled = true, isTrigger;
+    public bool isTrigger;
 }
 
 public class BoxCollider : Collider
@@ -116,7 +107,4 @@ public class BoxCollider : Collider
 
 public class MissingReferenceException(string message) : Exception(message);
 
-public class AsyncOperation
-{
-    public bool isDone = true;
-}
+public class AsyncOperation { }

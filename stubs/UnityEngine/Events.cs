@@ -12,8 +12,6 @@ public class UnityEvent : UnityEventBase
 {
     readonly List<UnityAction> calls = new();
     public void AddListener(UnityAction call) => calls.Add(call);
-    public void RemoveListener(UnityAction call) => calls.Remove(call);
-    public void RemoveAllListeners() => calls.Clear();
     public void Invoke() { foreach (var call in calls.ToArray()) call(); }
 }
 
@@ -21,7 +19,5 @@ public class UnityEvent<T0> : UnityEventBase
 {
     readonly List<UnityAction<T0>> calls = new();
     public void AddListener(UnityAction<T0> call) => calls.Add(call);
-    public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-    public void RemoveAllListeners() => calls.Clear();
     public void Invoke(T0 arg0) { foreach (var call in calls.ToArray()) call(arg0); }
 }

@@ -20,13 +20,11 @@ public struct InputBinding
 public class InputAction
 {
     readonly List<InputBinding> m_Bindings = new();
-    public string name;
     // Set by whoever plays the game, since no device resolves the bindings.
     public ReadOnlyArray<InputControl> controls;
 
     public InputAction(string name = null, string binding = null)
     {
-        this.name = name;
         if (binding != null) AddBinding(binding);
     }
 

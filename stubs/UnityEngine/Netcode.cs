@@ -60,7 +60,6 @@ public struct FastBufferWriter : IDisposable
         this.size = size;
     }
 
-    public int Length => (int)stream.Length;
     public byte[] ToArray() => stream.ToArray();
     public void Dispose() => stream.Dispose();
 
@@ -79,7 +78,6 @@ public struct FastBufferReader : IDisposable
     public FastBufferReader(byte[] buffer, Allocator allocator) => stream = new MemoryStream(buffer);
     public FastBufferReader(FastBufferWriter writer, Allocator allocator) : this(writer.ToArray(), allocator) { }
 
-    public int Length => (int)stream.Length;
     public void Dispose() => stream.Dispose();
 
     public void ReadValueSafe<T>(out T value) where T : unmanaged

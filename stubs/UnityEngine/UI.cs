@@ -16,23 +16,14 @@ public class Image : Graphic
 
 public struct ColorBlock
 {
-    public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-    public float colorMultiplier, fadeDuration;
+    public Color normalColor, highlightedColor, pressedColor, selectedColor;
+    public float colorMultiplier;
 }
 
 public class Selectable : MonoBehaviour
 {
     public Graphic targetGraphic;
-    public ColorBlock colors = new()
-    {
-        normalColor = Color.white,
-        highlightedColor = new(0.96f, 0.96f, 0.96f),
-        pressedColor = new(0.78f, 0.78f, 0.78f),
-        selectedColor = new(0.96f, 0.96f, 0.96f),
-        disabledColor = new(0.78f, 0.78f, 0.78f, 0.5f),
-        colorMultiplier = 1f,
-        fadeDuration = 0.1f,
-    };
+    public ColorBlock colors;
 }
 
 public class Button : Selectable
@@ -73,5 +64,5 @@ public class ContentSizeFitter : MonoBehaviour
 
 public class LayoutElement : MonoBehaviour
 {
-    public float minWidth = -1f, minHeight = -1f, preferredWidth = -1f, preferredHeight = -1f, flexibleWidth = -1f, flexibleHeight = -1f;
+    public float minWidth = -1f, minHeight = -1f, preferredWidth = -1f, preferredHeight = -1f, flexibleWidth = -1f;
 }
