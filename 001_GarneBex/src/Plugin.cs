@@ -17,6 +17,7 @@ namespace GarneBex;
 [BepInDependency("me.loaforc.facilitymeltdown", BepInDependency.DependencyFlags.SoftDependency)]
 [BepInDependency("JacobG5.DestroyItemInSlotFix", BepInDependency.DependencyFlags.SoftDependency)]
 [BepInDependency("com.github.zehsteam.ImmersiveEntrance", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency("solidlib", BepInDependency.DependencyFlags.SoftDependency)]
 public class Plugin : BaseUnityPlugin
 {
     internal const string Guid = "garnebex";

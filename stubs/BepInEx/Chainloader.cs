@@ -1,4 +1,4 @@
-// Stand-in for BepInEx's chainloader and preloader: runs patchers, then loads plug-ins, dependencies first.
+// Stand-in for BepInEx's chainloader and preloader: runs patchers, then loads plug-ins by GUID (case ignored), dependencies first.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ public static class Chainloader
             .Where(plugin => plugin.meta != null)
             .ToDictionary(plugin => plugin.meta.GUID, plugin => plugin.type);
         var visited = new HashSet<string>();
-        foreach (var guid in found.Keys) Load(guid, found, visited);
+        foreach (var guid in found.Keys.Order(StringComparer.OrdinalIgnoreCase)) Load(guid, found, visited);
     }
 
     static void Load(string guid, Dictionary<string, Type> found, HashSet<string> visited)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Bootstrap;
+using HarmonyLib;
 using TerminalUtils.Definitions;
 using WeatherRegistry;
 
@@ -13,7 +14,13 @@ namespace TerminalUtils
     [BepInPlugin("mrov.TerminalUtils", "TerminalUtils", "1.0.0")]
     public class TerminalUtilsPlugin : BaseUnityPlugin
     {
-        void Awake() => TerminalManager.RegisterLocalInfoTypes();
+        // The types are registered again each time a terminal starts.
+        void Awake()
+        {
+            TerminalManager.RegisterLocalInfoTypes();
+            new Harmony("mrov.TerminalUtils").Patch(AccessTools.Method(typeof(Terminal), nameof(Terminal.Start)),
+                postfix: new HarmonyMethod(typeof(TerminalManager), nameof(TerminalManager.RegisterLocalInfoTypes)));
+        }
     }
 
     public static class TerminalManager

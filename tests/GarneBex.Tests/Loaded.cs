@@ -20,7 +20,7 @@ public sealed class Loaded
         UnityEngine.Application.persistentDataPath = Path.Combine(root, "saves");
         Directory.CreateDirectory(UnityEngine.Application.persistentDataPath);
         System.Console.SetOut(new Tee(System.Console.Out));
-        Chainloader.Start(new[] { typeof(MrovLib.ContentType.Route).Assembly, typeof(Plugin).Assembly });
+        Chainloader.Start(new[] { typeof(Plugin).Assembly, typeof(MrovLib.ContentType.Route).Assembly });
         LoadLog = Since(0);
     }
 

@@ -32,10 +32,15 @@ public class LoadingTests(Loaded loaded)
                      "SoundPackLoadPipeline.LoadSoundReplacementCollections", "EntranceObjectsHelper.GetViewBlocker"
                  })
             Assert.Contains(method, patched);
+        // By GUID, case ignored, each after the plug-ins it depends on, though GarneBex was handed in first.
+        Assert.Equal(["BloodFX", "Chameleon", "DestroyItemInSlotFix", "DawnLib", "ImmersiveEntrance", "MrovLib", "WeatherRegistry",
+                         "TerminalFormatter", "TerminalUtils", "LethalModDataLib", "loaforcsSoundAPI", "FacilityMeltdown", "SolidLib",
+                         "GarneBex", "LethalLevelLoader"],
+            loaded.LoadLog.Split('\n').Where(line => line.Contains("] Loading [")).Select(line => line.Split('[')[2].Split(' ')[0]));
         Assert.Contains("FacilityMeltdownFix: enemies DawnLib doesn't know are left out of meltdowns", loaded.LoadLog);
         Assert.Contains("DestroyItemFix: removed DestroyItemInSlotFix's patch", loaded.LoadLog);
         Assert.DoesNotContain("failed:", loaded.LoadLog);
-        Assert.EndsWith("[Info   : GarneBex] GarneBex 1.2.1 loaded", loaded.LoadLog.TrimEnd());
+        Assert.Equal("[Info   : GarneBex] GarneBex 1.2.1 loaded", loaded.LoadLog.Split('\n').Last(line => line.Contains(": GarneBex]")).TrimEnd());
     }
 
     [Fact]

@@ -64,7 +64,9 @@ public class TerminalTests(Loaded loaded) : IDisposable
         var plain = Moon("Plain");
         var rainy = Moon("Rainy", new("Rainy", 1.2f, 0.9f));
         var eclipsed = Moon("Eclipsed", new("Eclipsed", 1.5f, 1.2f));
-        TerminalManager.RegisterLocalInfoTypes();
+        TerminalManager.SortInfoTypes.Clear();
+        Term().Start();
+        Assert.Equal(["None", "Name", "Bonus"], TerminalManager.SortInfoTypes.Keys);
         Assert.Equal([eclipsed, rainy, plain, half], TerminalManager.SortInfoTypes["Bonus"].Sort([half, plain, rainy, eclipsed]));
     }
 
