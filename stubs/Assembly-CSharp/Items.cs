@@ -9,8 +9,7 @@ public class Item : ScriptableObject
 {
     public string itemName;
     public int minValue, maxValue;
-    public bool isScrap, disallowUtilitySlot;
-    public GameObject spawnPrefab;
+    public bool disallowUtilitySlot;
 }
 
 public class GrabbableObject : NetworkBehaviour
@@ -84,11 +83,8 @@ public class ShipTeleporter : NetworkBehaviour
 
 public class SoundManager : MonoBehaviour
 {
-    public static SoundManager Instance;
     public AudioClip[] DaytimeMusic, EveningMusic;
     public AudioSource musicSource;
-
-    public void Awake() => Instance = this;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void PlayRandomOutsideMusic(bool eveningMusic = false)

@@ -51,7 +51,7 @@ public class SaveFileUISlot : MonoBehaviour
     }
 }
 
-public enum SettingsOptionType { Boolean, Slider, Dropdown, ChangeBinding }
+public enum SettingsOptionType { Boolean, Slider, ChangeBinding }
 
 public class SettingsOption : MonoBehaviour
 {

@@ -6,14 +6,13 @@ using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;
 
-public enum LevelWeatherType { None = -1, DustClouds, Rainy, Stormy, Foggy, Flooded, Eclipsed }
+public enum LevelWeatherType { None = -1, Stormy = 2, Foggy, Flooded, Eclipsed }
 
 public class SelectableLevel : ScriptableObject
 {
     public string PlanetName;
     public int levelID, minScrap, maxScrap, maxEnemyPowerCount, maxOutsideEnemyPowerCount;
     public List<SpawnableItemWithRarity> spawnableScrap = new();
-    public List<SpawnableEnemyWithRarity> Enemies = new();
     public bool spawnEnemiesAndScrap = true, planetHasTime = true;
     public float DaySpeedMultiplier = 1f, OffsetFromGlobalTime;
     public LevelWeatherType currentWeather = LevelWeatherType.None;
@@ -62,6 +61,7 @@ public class RoundManager : NetworkBehaviour
     public System.Random AnomalyRandom = new();
     public float scrapAmountMultiplier = 1f, scrapValueMultiplier = 1f, currentMaxInsidePower, currentMaxOutsidePower;
     public List<Animator> allPoweredLightsAnimators = new();
+    // Keeps Assembly-CSharp's reference to DunGen, which the preloader forwards through.
     public DunGen.RuntimeDungeon dungeonGenerator;
 
     public void Awake() => Instance = this;
@@ -79,7 +79,7 @@ public class RoundManager : NetworkBehaviour
             int roll = AnomalyRandom.Next(total), pick = 0;
             while (roll >= scrap[pick].rarity) roll -= scrap[pick++].rarity;
             var item = scrap[pick].spawnableItem;
-            var spawned = item.spawnPrefab != null ? Instantiate(item.spawnPrefab) : new GameObject(item.itemName, typeof(GrabbableObject));
+            var spawned = new GameObject(item.itemName, typeof(GrabbableObject));
             var grabbable = spawned.GetComponent<GrabbableObject>();
             grabbable.itemProperties = item;
             grabbable.SetScrapValue((int)(AnomalyRandom.Next(item.minValue, item.maxValue) * scrapValueMultiplier));

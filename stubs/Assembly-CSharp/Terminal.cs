@@ -9,16 +9,15 @@ public class Terminal : NetworkBehaviour
     public TerminalNodesList terminalNodes;
     public RenderTexture playerScreenTexHighRes;
     public int groupCredits;
-    public bool terminalInUse;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Start() => terminalInUse = false;
+    public void Start() { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void BeginUsingTerminal() => terminalInUse = true;
+    public void BeginUsingTerminal() { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void QuitTerminal() => terminalInUse = false;
+    public void QuitTerminal() { }
 }
 
 public class TerminalNodesList : ScriptableObject
@@ -42,7 +41,6 @@ public class TerminalKeyword : ScriptableObject
 
 public class CompatibleNoun
 {
-    public TerminalKeyword noun;
     public TerminalNode result;
 }
 

@@ -16,7 +16,7 @@ public class TimeOfDay : NetworkBehaviour
     public QuotaSettings quotaVariables = new();
     // A day is 8 hours of 100 seconds.
     public float globalTimeSpeedMultiplier = 1f, totalTime = 800f, globalTime, timeUntilDeadline;
-    public int profitQuota, daysUntilDeadline;
+    public int profitQuota;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake() => Instance = this;
@@ -50,7 +50,7 @@ public class TimeOfDay : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetBuyingRateForDay()
     {
-        daysUntilDeadline = (int)(timeUntilDeadline / totalTime);
+        int daysUntilDeadline = (int)(timeUntilDeadline / totalTime);
         StartOfRound.Instance.companyBuyingRate = 1f - daysUntilDeadline / (quotaVariables.deadlineDaysAmount + 1f);
     }
 }

@@ -69,9 +69,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
     T _value;
 
     internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, string description)
-        : base(file, section, key, description) => _value = DefaultValue = defaultValue;
-
-    public T DefaultValue { get; }
+        : base(file, section, key, description) => _value = defaultValue;
 
     public T Value
     {

@@ -2,15 +2,9 @@
 namespace DunGen
 {
     public class Tile { }
-    public class Doorway { }
     public class Dungeon { }
-    public class RuntimeDungeon { public Graph.DungeonFlow Flow; }
+    public class RuntimeDungeon { }
     public class TileConnectionRule { }
     // Not public, so the preloader leaves it alone.
     internal class DungeonProxy { }
-}
-
-namespace DunGen.Graph
-{
-    public class DungeonFlow { }
 }

@@ -1,12 +1,5 @@
 // Stand-in for the BloodFX mod (gore effects: a dead player's head left behind as an item); only what GarneBex uses.
-using BepInEx;
-
 namespace Y4NGZCompany.Experience.BloodFX;
-
-[BepInPlugin("BloodFX", "BloodFX", "1.0.0")]
-public class BloodFXPlugin : BaseUnityPlugin
-{
-}
 
 public class HeadTag
 {

@@ -37,8 +37,7 @@ public class BuyableUnlockable : BuyableThing
     }
 }
 
-public class Route(SelectableLevel level, RelatedNodes nodes)
+public class Route(SelectableLevel level)
 {
     public SelectableLevel Level = level;
-    public RelatedNodes Nodes = nodes;
 }

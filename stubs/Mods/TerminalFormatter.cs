@@ -2,7 +2,6 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
 using BepInEx;
-using MrovLib.ContentType;
 using UnityEngine;
 using static TerminalUtils.Utils.GetWeatherName;
 
@@ -12,9 +11,9 @@ namespace TerminalFormatter.Nodes;
 public class TerminalFormatterPlugin : BaseUnityPlugin
 {
     // The moon with this levelID, or null.
-    internal static MrovLib.ContentType.Route RouteTo(int levelID, TerminalNode node) =>
+    internal static MrovLib.ContentType.Route RouteTo(int levelID) =>
         StartOfRound.Instance.levels.FirstOrDefault(l => l.levelID == levelID) is { } level
-            ? new(level, new RelatedNodes { Node = node })
+            ? new(level)
             : null;
 }
 
@@ -37,7 +36,7 @@ public class Moons
 // The page before CONFIRM: its node names the moon in displayPlanetInfo.
 public class Route
 {
-    public MrovLib.ContentType.Route ResolveNodeIntoRoute(TerminalNode node) => TerminalFormatterPlugin.RouteTo(node.displayPlanetInfo, node);
+    public MrovLib.ContentType.Route ResolveNodeIntoRoute(TerminalNode node) => TerminalFormatterPlugin.RouteTo(node.displayPlanetInfo);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetNodeText(TerminalNode node) => ResolveNodeIntoRoute(node) is { } route
@@ -48,7 +47,7 @@ public class Route
 // The page after CONFIRM: its node names the moon in buyRerouteToMoon.
 public class RouteAfter
 {
-    public MrovLib.ContentType.Route ResolveNodeIntoRoute(TerminalNode node) => TerminalFormatterPlugin.RouteTo(node.buyRerouteToMoon, node);
+    public MrovLib.ContentType.Route ResolveNodeIntoRoute(TerminalNode node) => TerminalFormatterPlugin.RouteTo(node.buyRerouteToMoon);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetNodeText(TerminalNode node) => ResolveNodeIntoRoute(node) is { } route

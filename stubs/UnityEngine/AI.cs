@@ -7,7 +7,6 @@ namespace UnityEngine.AI;
 public class NavMeshAgent : Behaviour
 {
     public bool isOnNavMesh;
-    public Vector3 destination;
 
     // There is no path finding, so an agent on the mesh reaches its target at once.
     public bool SetDestination(Vector3 target)
@@ -17,13 +16,12 @@ public class NavMeshAgent : Behaviour
             Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
             return false;
         }
-        destination = target;
         transform.position = target;
         return true;
     }
 }
 
-public enum NavMeshBuildSourceShape { Mesh, Terrain, Box, Sphere, Capsule, ModifierBox }
+public enum NavMeshBuildSourceShape { Mesh, Box }
 
 public struct NavMeshBuildSource
 {

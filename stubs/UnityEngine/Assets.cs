@@ -54,7 +54,6 @@ public class Mesh : Object
 public class MeshFilter : Component
 {
     public Mesh sharedMesh;
-    public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 }
 
 public class Renderer : Component { }
@@ -63,7 +62,6 @@ public class MeshRenderer : Renderer { }
 
 public class SpriteRenderer : Renderer
 {
-    public Sprite sprite;
     public Color color = Color.white;
 }
 
@@ -83,16 +81,13 @@ public class Animator : Behaviour
 
 public class AudioClip : Object
 {
-    public int samples;
-    public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-        new() { name = name, samples = lengthSamples };
+    public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new() { name = name };
 }
 
 public class AudioSource : Behaviour
 {
     public AudioClip clip;
-    public bool isPlaying { get; private set; }
-    public void Play() => isPlaying = clip != null;
+    public void Play() { }
 }
 
 public class Collider : Component
@@ -100,10 +95,7 @@ public class Collider : Component
     public bool isTrigger;
 }
 
-public class BoxCollider : Collider
-{
-    public Vector3 center, size = Vector3.one;
-}
+public class BoxCollider : Collider { }
 
 public class MissingReferenceException(string message) : Exception(message);
 

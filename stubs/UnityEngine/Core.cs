@@ -15,7 +15,6 @@ public class Object
     public static bool operator ==(Object x, Object y) => x is null || x.destroyed ? y is null || y.destroyed : (object)x == y;
     public static bool operator !=(Object x, Object y) => !(x == y);
     public static implicit operator bool(Object exists) => exists != null;
-    public override string ToString() => $"{name} ({GetType().FullName})";
 
     public static void Destroy(Object obj) { if (obj) obj.Kill(); }
     public static void DestroyImmediate(Object obj) => Destroy(obj);
@@ -96,7 +95,6 @@ public sealed class GameObject : Object
     }
 
     public Transform transform => (Transform)components[0];
-    public GameObject gameObject => this;
     public bool activeInHierarchy => activeSelf && (transform._parent is null || transform._parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)
@@ -124,7 +122,6 @@ public sealed class GameObject : Object
     public Component AddComponent(Type componentType) => Bind((Component)Activator.CreateInstance(componentType, true));
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
     public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
@@ -162,8 +159,6 @@ public class Component : Object
     public override string name { get => gameObject is null ? base.name : gameObject.name; set { if (gameObject is null) base.name = value; else gameObject.name = value; } }
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
-    public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
@@ -196,7 +191,7 @@ public class Behaviour : Component
 
 public class MonoBehaviour : Behaviour { }
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     internal Transform _parent;
     internal List<Transform> children = new();
@@ -207,14 +202,11 @@ public class Transform : Component, IEnumerable
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
     public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
-    public IEnumerator GetEnumerator() => children.GetEnumerator();
 
     public Vector3 position { get => _parent ? _parent.TransformPoint(localPosition) : localPosition; set => localPosition = _parent ? _parent.InverseTransformPoint(value) : value; }
     public Quaternion rotation { get => _parent ? _parent.rotation * localRotation : localRotation; set => localRotation = _parent ? Quaternion.Inverse(_parent.rotation) * value : value; }
     public Vector3 lossyScale => _parent ? Vector3.Scale(_parent.lossyScale, localScale) : localScale;
     public Vector3 forward => rotation * Vector3.forward;
-    public Vector3 up => rotation * Vector3.up;
-    public Vector3 right => rotation * Vector3.right;
 
     public Vector3 TransformPoint(Vector3 position)
     {

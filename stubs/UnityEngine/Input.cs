@@ -7,14 +7,14 @@ namespace UnityEngine.InputSystem;
 
 public class InputControl
 {
-    public string path, name;
+    public string path;
 }
 
 public struct InputBinding
 {
-    public string path, overridePath;
-    public InputBinding(string path) { this.path = path; overridePath = null; }
-    public string effectivePath => overridePath ?? path;
+    public string path;
+    public InputBinding(string path) => this.path = path;
+    public string effectivePath => path;
 }
 
 public class InputAction
@@ -46,7 +46,7 @@ public class InputActionReference : ScriptableObject
 public static class InputControlPath
 {
     [System.Flags]
-    public enum HumanReadableStringOptions { None = 0, OmitDevice = 2, UseShortNames = 4 }
+    public enum HumanReadableStringOptions { None = 0, OmitDevice = 2 }
 
     // "<Keyboard>/f" reads "F [Keyboard]", or "F" without the device.
     public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None, InputControl control = null)

@@ -32,7 +32,7 @@ public class NetworkManager : MonoBehaviour
     }
 }
 
-public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
+public enum NetworkDelivery { Unreliable, ReliableSequenced }
 
 public class CustomMessagingManager
 {
@@ -93,13 +93,12 @@ public enum NetworkPrefabOverride { None, Prefab, Hash }
 public class NetworkPrefab
 {
     public NetworkPrefabOverride Override;
-    public GameObject Prefab, SourcePrefabToOverride, OverridingTargetPrefab;
+    public GameObject Prefab, OverridingTargetPrefab;
     public uint SourceHashToOverride;
 
     public uint SourcePrefabGlobalObjectIdHash => Override switch
     {
         NetworkPrefabOverride.Hash => SourceHashToOverride,
-        NetworkPrefabOverride.Prefab => HashOf(SourcePrefabToOverride),
         _ => HashOf(Prefab),
     };
 

@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Networking;
 
-public enum AudioType { UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
-
 public class DownloadHandler : IDisposable
 {
     internal byte[] bytes;
@@ -17,10 +15,6 @@ public class DownloadHandler : IDisposable
 
 public class DownloadHandlerAudioClip : DownloadHandler
 {
-    public string url;
-    public AudioType audioType;
-    public DownloadHandlerAudioClip(string url, AudioType audioType) { this.url = url; this.audioType = audioType; }
-
     // A mono 16-bit clip made from the downloaded bytes.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static AudioClip GetContent(UnityWebRequest www) =>

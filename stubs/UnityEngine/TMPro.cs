@@ -25,7 +25,6 @@ public class TextMeshProUGUI : TMP_Text { }
 public class TMP_InputField : Selectable
 {
     public TMP_Text textComponent;
-    public string text = "";
 }
 
 public class TMP_Dropdown : Selectable
@@ -33,7 +32,6 @@ public class TMP_Dropdown : Selectable
     public class OptionData
     {
         public string text;
-        public OptionData() { }
         public OptionData(string text) => this.text = text;
     }
 

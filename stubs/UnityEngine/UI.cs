@@ -9,10 +9,7 @@ public class Graphic : MonoBehaviour
     public bool raycastTarget = true;
 }
 
-public class Image : Graphic
-{
-    public Sprite sprite;
-}
+public class Image : Graphic { }
 
 public struct ColorBlock
 {
@@ -58,7 +55,7 @@ public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
 public class ContentSizeFitter : MonoBehaviour
 {
-    public enum FitMode { Unconstrained, MinSize, PreferredSize }
+    public enum FitMode { PreferredSize }
     public FitMode horizontalFit, verticalFit;
 }
 

@@ -12,22 +12,13 @@ public struct Vector2
     public Vector2(float x, float y) { this.x = x; this.y = y; }
     public static Vector2 zero => default;
     public static Vector2 one => new(1f, 1f);
-    public float sqrMagnitude => x * x + y * y;
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-    public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
-    public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
-    public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-    public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
-    public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
 }
 
 public struct Vector3
 {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public Vector3(float x, float y) : this(x, y, 0f) { }
     public static Vector3 zero => default;
     public static Vector3 one => new(1f, 1f, 1f);
     public static Vector3 up => new(0f, 1f, 0f);
@@ -81,7 +72,6 @@ public struct Quaternion
     }
 
     public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
     {
         var f = forward.normalized;
@@ -122,7 +112,6 @@ public struct Bounds
 {
     public Vector3 center, extents;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size / 2f; }
-    public Vector3 size { get => extents * 2f; set => extents = value / 2f; }
 }
 
 public class RectOffset
@@ -131,25 +120,20 @@ public class RectOffset
     public RectOffset() { }
     public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     public int horizontal => left + right;
-    public int vertical => top + bottom;
 }
 
-public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+public enum TextAnchor { UpperLeft, MiddleLeft, MiddleRight }
 
 public static class Mathf
 {
-    public const float PI = MathF.PI, Deg2Rad = PI / 180f, Rad2Deg = 180f / PI, Epsilon = float.Epsilon;
+    public const float PI = MathF.PI, Rad2Deg = 180f / PI, Epsilon = float.Epsilon;
     public static float Max(float a, float b) => a > b ? a : b;
     public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Max();
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Min(float a, float b) => a < b ? a : b;
-    public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Min();
-    public static int Min(int a, int b) => a < b ? a : b;
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Abs(float f) => MathF.Abs(f);
-    public static int Abs(int value) => Math.Abs(value);
-    public static float Sqrt(float f) => MathF.Sqrt(f);
     // Halves round to even, as in Unity.
     public static int RoundToInt(float f) => (int)MathF.Round(f);
     public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
@@ -159,12 +143,11 @@ public static class Time
 {
     static readonly Stopwatch clock = Stopwatch.StartNew();
     public static float unscaledTime => (float)clock.Elapsed.TotalSeconds;
-    public static float time => unscaledTime;
 }
 
 public static class Screen
 {
-    public static int width = 1920, height = 1080;
+    public static int height = 1080;
 }
 
 public static class Application
@@ -174,8 +157,6 @@ public static class Application
 
 public static class Debug
 {
-    public static void Log(object message) => Console.WriteLine($"[Info   : Unity Log] {message}");
-    public static void LogWarning(object message) => Console.WriteLine($"[Warning: Unity Log] {message}");
     public static void LogError(object message) => Console.WriteLine($"[Error  : Unity Log] {message}");
     public static void LogException(Exception exception) => LogError(exception);
 }

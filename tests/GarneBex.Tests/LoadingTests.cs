@@ -33,7 +33,7 @@ public class LoadingTests(Loaded loaded)
                  })
             Assert.Contains(method, patched);
         // By GUID, case ignored, each after the plug-ins it depends on, though GarneBex was handed in first.
-        Assert.Equal(["BloodFX", "Chameleon", "DestroyItemInSlotFix", "DawnLib", "ImmersiveEntrance", "MrovLib", "WeatherRegistry",
+        Assert.Equal(["Chameleon", "DestroyItemInSlotFix", "DawnLib", "ImmersiveEntrance", "MrovLib", "WeatherRegistry",
                          "TerminalFormatter", "TerminalUtils", "LethalModDataLib", "loaforcsSoundAPI", "FacilityMeltdown", "SolidLib",
                          "GarneBex", "LethalLevelLoader"],
             loaded.LoadLog.Split('\n').Where(line => line.Contains("] Loading [")).Select(line => line.Split('[')[2].Split(' ')[0]));
