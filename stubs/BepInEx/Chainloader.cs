@@ -21,16 +21,15 @@ public static class Chainloader
             .Where(type => typeof(BaseUnityPlugin).IsAssignableFrom(type) && !type.IsAbstract)
             .Select(type => (type, meta: type.GetCustomAttribute<BepInPlugin>()))
             .Where(plugin => plugin.meta != null)
-            .ToDictionary(plugin => plugin.meta.GUID, plugin => plugin.type);
+            .ToDictionary(plugin => plugin.meta.GUID);
         var visited = new HashSet<string>();
         foreach (var guid in found.Keys.Order(StringComparer.OrdinalIgnoreCase)) Load(guid, found, visited);
     }
 
-    static void Load(string guid, Dictionary<string, Type> found, HashSet<string> visited)
+    static void Load(string guid, Dictionary<string, (Type type, BepInPlugin meta)> found, HashSet<string> visited)
     {
         if (!visited.Add(guid)) return;
-        var type = found[guid];
-        var meta = type.GetCustomAttribute<BepInPlugin>();
+        var (type, meta) = found[guid];
         var dependencies = type.GetCustomAttributes<BepInDependency>().ToList();
         foreach (var dependency in dependencies.Where(d => found.ContainsKey(d.DependencyGUID)))
             Load(dependency.DependencyGUID, found, visited);
