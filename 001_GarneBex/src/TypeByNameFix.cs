@@ -54,7 +54,7 @@ namespace GarneBex
 
             lock (Lock)
             {
-                // A cached null is also returned, so a failed lookup is not repeated.
+                // Only found types are cached, so a type whose assembly loads later is still found.
                 if (Cache.TryGetValue(name, out Type cached))
                 {
                     __result = cached;
@@ -63,23 +63,23 @@ namespace GarneBex
             }
 
             Type t = Find(name);
-            // Found types and names with a namespace are cached right away, even when not found;
-            // other names fall through to the original lookup, whose result the postfix caches.
+            // Found types are cached and names with a namespace are answered right away; other
+            // names fall through to the original lookup, whose result the postfix caches if found.
             if (t != null || name.IndexOf('.') >= 0)
             {
-                lock (Lock) Cache[name] = t;
+                if (t != null) lock (Lock) Cache[name] = t;
                 __result = t;
                 return false;
             }
 
-            // The original lookup runs and the postfix caches whatever it returns.
+            // The original lookup runs and the postfix caches the type it finds.
             __state = true;
             return true;
         }
 
         private static void Postfix(string name, Type __result, bool __state)
         {
-            if (!__state || string.IsNullOrEmpty(name)) return;
+            if (!__state || string.IsNullOrEmpty(name) || __result == null) return;
             lock (Lock) Cache[name] = __result;
         }
     }

@@ -37,7 +37,7 @@ public class EngineFixTests(Loaded loaded) : IDisposable
     static int Count(string log, string text) => log.Split(text).Length - 1;
 
     [Fact]
-    public void TypeByNameCachesAnswersFoundOrNot()
+    public void TypeByNameFindsATypeLoadedAfterAMiss()
     {
         Assert.Contains("TypeByNameFix: AccessTools.TypeByName is now cached", loaded.LoadLog);
         Assert.Equal(typeof(NetworkPrefabs), AccessTools.TypeByName("Unity.Netcode.NetworkPrefabs"));
@@ -45,8 +45,8 @@ public class EngineFixTests(Loaded loaded) : IDisposable
         string[] names = ["GbLate.Dotted", "GbLateBare"];
         foreach (var name in names) Assert.Null(AccessTools.TypeByName(name));
         var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("GbLate"), AssemblyBuilderAccess.Run).DefineDynamicModule("GbLate");
-        foreach (var name in names) module.DefineType(name, TypeAttributes.Public).CreateType();
-        foreach (var name in names) Assert.Null(AccessTools.TypeByName(name));
+        var late = names.Select(name => module.DefineType(name, TypeAttributes.Public).CreateType()).ToList();
+        Assert.Equal(late, names.Select(AccessTools.TypeByName));
     }
 
     GameObject Prefab(string name, uint hash)
