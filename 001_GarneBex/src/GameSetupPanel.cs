@@ -208,7 +208,7 @@ static class GameSetupPanel
     /// 0 that is 700 / 60 = 11.7; at -50 it is 350 / 60 = 5.8; at +200 it is 2100 / 60 = 35.
     /// Invariant culture keeps the decimal point the same on every locale.
     /// </summary>
-    static string Minutes(int percent) => (700f * (100 + percent) / 100f / 60f).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
+    static string Minutes(int percent) => (GameSetup.NormalDaySeconds * (100 + percent) / 100f / 60f).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
 
     // One row in the left column: a label, a - value + stepper and a line of what it does.
     static void AddRule(Transform parent, string label, string description, System.Func<SlotSetup, ConfigEntry<int>> entry, int step, int min, int max, System.Func<int, string> format)

@@ -35,7 +35,7 @@ internal static class LevelLoaderDetails
             // Flows go from most to least likely, so the first one that rounds below 1% ends the
             // list and the rest go to "others".
             var percent = (int)Math.Round(100.0 * flow.rarity / total);
-            if (percent < 1)
+            if (percent < MinInteriorPercent)
                 break;
             parts.Add($"{flow.extendedDungeonFlow.DungeonName.Trim()} {percent}%");
             remaining -= percent;
@@ -63,7 +63,7 @@ internal static class LevelLoaderDetails
             {
                 // 700 seconds is taken as the base day, lengthened by the percentage. Example: at
                 // 20% and a 2x multiplier, 700 * 1.2 / 2 = 420 s, which shows as 7 min.
-                var seconds = 700 * (100 + dayLengthPercent) / 100f /
+                var seconds = GameSetup.NormalDaySeconds * (100 + dayLengthPercent) / 100f /
                               level.SelectableLevel.DaySpeedMultiplier;
                 var minutes = (seconds / 60f).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
                 return $"{level.NumberlessPlanetName} {minutes} min";

@@ -21,10 +21,10 @@ namespace GarneBex
             var section = $"File {slot + 1}";
             // Defaults here match the Normal preset values and the GameSetup Normal constants.
             Preset = file.Bind(section, "Difficulty", Difficulty.Normal, "Easy, Normal, Hard or Custom. Normal leaves the game's values alone.");
-            Credits = file.Bind(section, "Starting credits", 60, "Credits on a new save.");
-            Quota = file.Bind(section, "Starting quota", 130, "First quota on a new save.");
+            Credits = file.Bind(section, "Starting credits", GameSetup.NormalCredits, "Credits on a new save.");
+            Quota = file.Bind(section, "Starting quota", GameSetup.NormalQuota, "First quota on a new save.");
             GrowthPercent = file.Bind(section, "Quota growth percent", 100, "How fast the quota grows. 100 is the game's speed.");
-            DaysPerQuota = file.Bind(section, "Days per quota", 3, "Days the crew gets to reach each quota.");
+            DaysPerQuota = file.Bind(section, "Days per quota", GameSetup.NormalDays, "Days the crew gets to reach each quota.");
             DayLengthPercent = file.Bind(section, "Day length percent", 0, "How much longer or shorter each day is. 0 is the game's length, 20 is 20% longer, -20 is 20% shorter.");
             ScrapAmountPercent = file.Bind(section, "Scrap amount percent", 100, "How much scrap spawns, on top of weather bonuses. 100 is normal.");
             ScrapValuePercent = file.Bind(section, "Scrap value percent", 100, "What scrap sells for, on top of weather bonuses. 100 is normal.");
@@ -44,7 +44,7 @@ namespace GarneBex
                     Set(150, 100, 75, 4, 20, 75);
                     break;
                 case Difficulty.Normal:
-                    Set(60, 130, 100, 3, 0, 100);
+                    Set(GameSetup.NormalCredits, GameSetup.NormalQuota, 100, GameSetup.NormalDays, 0, 100);
                     break;
                 case Difficulty.Hard:
                     Set(30, 200, 150, 3, -10, 125);

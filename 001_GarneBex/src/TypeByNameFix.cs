@@ -17,9 +17,9 @@ namespace GarneBex
             MethodInfo original = AccessTools.Method(typeof(AccessTools), nameof(AccessTools.TypeByName), new[] { typeof(string) });
             if (original == null) return;
 
-            // Priority 800 runs this prefix before prefixes of normal priority, so a cache hit
+            // Priority.First runs this prefix before prefixes of normal priority, so a cache hit
             // skips them and the original.
-            h.Patch(original, prefix: new HarmonyMethod(typeof(TypeByNameFix), nameof(Prefix)) { priority = 800 },
+            h.Patch(original, prefix: new HarmonyMethod(typeof(TypeByNameFix), nameof(Prefix)) { priority = Priority.First },
                 postfix: new HarmonyMethod(typeof(TypeByNameFix), nameof(Postfix)));
             Plugin.Log.LogInfo("TypeByNameFix: AccessTools.TypeByName is now cached");
         }
