@@ -28,9 +28,7 @@ internal sealed class SortBonus : SortInfoType<SelectableLevel>
     /// </summary>
     static float Score(SelectableLevel level)
     {
-        string name, shortName;
-        float value, amount;
-        return RegistryWeather.TryGet(level, out name, out shortName, out value, out amount)
+        return RegistryWeather.TryGet(level, out _, out _, out var value, out var amount)
             ? value * amount
             : 1f;
     }
